@@ -33,10 +33,18 @@ namespace sTFTPnet.Tests
             return data;
         }
 
+        /// <summary>No UDP socket of this machine is bound to the port (Mono lets a second bind share it).</summary>
         public static bool PortFree(int port)
         {
-            try { new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Close(); return true; }
-            catch (SocketException) { return false; }
+            string bound = ":" + port.ToString("X4") + " ";
+            return !(File.ReadAllText("/proc/net/udp") + File.ReadAllText("/proc/net/udp6")).Contains(bound);
+        }
+
+        /// <summary>The process runs and is not a zombie.</summary>
+        public static bool Alive(int pid)
+        {
+            try { return pid > 0 && !File.ReadAllText("/proc/" + pid + "/status").Contains("State:\tZ"); }
+            catch (IOException) { return false; }
         }
 
         public static bool WaitUntil(Func<bool> condition, int ms)
@@ -57,9 +65,9 @@ namespace sTFTPnet.Tests
         public readonly Process Process;
         readonly StringBuilder log = new StringBuilder();
 
-        public Exe(string file, string args, string dir = null, IDictionary<string, string> env = null)
+        public Exe(string program, string args, string dir = null, IDictionary<string, string> env = null)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + file + "\" " + args)
+            var psi = new ProcessStartInfo(program, args)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -78,7 +86,15 @@ namespace sTFTPnet.Tests
         }
 
         /// <summary>sTFTPnet.exe from the GUI's output folder.</summary>
-        public Exe(string args) : this(Path.Combine(Helpers.Bin, "sTFTPnet.exe"), args) { }
+        public Exe(string args) : this("mono", "sTFTPnet.exe " + args) { }
+
+        /// <summary>Console mode on 127.0.0.1, once it is serving.</summary>
+        public static Exe Serve(string root, int port, string more = "")
+        {
+            var exe = new Exe("-path \"" + root + "\" -serverhost 127.0.0.1 -serverport " + port + " " + more);
+            Assert.True(exe.WaitFor("Press Return Key and Exit."), exe.Log);
+            return exe;
+        }
 
         public string Log { get { lock (log) return log.ToString(); } }
 

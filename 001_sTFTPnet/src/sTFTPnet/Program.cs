@@ -251,9 +251,9 @@ namespace sTFTPnet
 			case execMode.gui:
 				// The GUI executable is expected in the same folder as this executable; only the
 				// file name is replaced.
-				v = s.Split('\\');
+				v = s.Split(System.IO.Path.DirectorySeparatorChar);
 				s = v[v.Length - 1] = "sTFTPnetGUI.exe";
-				s = string.Join("\\", v);
+				s = string.Join(System.IO.Path.DirectorySeparatorChar.ToString(), v);
 				if (System.IO.File.Exists(s))
 				{
 					

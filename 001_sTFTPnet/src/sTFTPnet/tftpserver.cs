@@ -210,9 +210,9 @@ namespace sTFTPnet
 
 			// set UDP Reset
 			Socket s = udp.Client;
-			// A zero 4-byte input switches off SIO_UDP_CONNRESET, so an ICMP port-unreachable from
-			// a departed client does not make the next receive on this socket throw
-			// SocketException.
+			// On Windows, a zero 4-byte input switches off SIO_UDP_CONNRESET, so an ICMP
+			// port-unreachable from a departed client does not make the next receive on this socket
+			// throw SocketException. Other systems reject this Windows-only control code.
 			long IOC_IN = 0x80000000;
 			long IOC_VENDOR = 0x18000000;
 			long SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
@@ -221,7 +221,10 @@ namespace sTFTPnet
 			optionInValue[1] = 0;
 			optionInValue[2] = 0;
 			optionInValue[3] = 0;
-			s.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+			{
+				s.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
+			}
 
 			return udp;
 		}
