@@ -128,6 +128,7 @@ namespace sTFTPnetGUI
                     temptftpserver.serverPort = (ushort)numericUpDownServer.Value;
                     temptftpserver.commumicatePort = (ushort)numericUpDownCommPort.Value;
                     temptftpserver.rootPath = textBoxRootPath.Text;
+                    temptftpserver.timeout = (int)numericUpDownTimeout.Value;
                     temptftpserver.onLogWrite += CallbackLogWriteToGui;
 
                     // An empty string means started. Any other text is the error message, logged
