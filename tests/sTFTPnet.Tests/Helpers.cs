@@ -47,13 +47,13 @@ namespace sTFTPnet.Tests
             catch (IOException) { return false; }
         }
 
-        public static bool WaitUntil(Func<bool> condition, int ms)
+        public static bool WaitUntil(Func<bool> condition, int ms, int every = 100)
         {
             var sw = Stopwatch.StartNew();
             while (!condition())
             {
                 if (sw.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(100);
+                Thread.Sleep(every);
             }
             return true;
         }
@@ -110,9 +110,10 @@ namespace sTFTPnet.Tests
         }
     }
 
-    /// <summary>A TFTP client on 127.0.0.1 that resends its last packet after a second of silence.</summary>
+    /// <summary>A TFTP client on 127.0.0.1 that resends its last packet after a second of silence, unless Resend is off.</summary>
     public class Tftp : IDisposable
     {
+        public bool Resend = true;
         public readonly UdpClient Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         /// <summary>The endpoint that sent the last packet: the session's socket.</summary>
         public IPEndPoint Peer;
@@ -151,7 +152,7 @@ namespace sTFTPnet.Tests
             {
                 byte[] got;
                 try { var from = new IPEndPoint(IPAddress.Any, 0); got = Udp.Receive(ref from); Peer = from; }
-                catch (SocketException) { Send(packet, to); tries++; continue; }
+                catch (SocketException) { if (Resend) Send(packet, to); tries++; continue; }
                 if (got[1] == 5) { ErrorCode = got[2] << 8 | got[3]; return null; }
                 if (got[1] == opcode && (got[2] << 8 | got[3]) == (block & 0xffff)) return got;
             }

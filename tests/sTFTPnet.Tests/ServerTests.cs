@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -28,9 +29,17 @@ namespace sTFTPnet.Tests
             Directory.CreateDirectory(root);
             File.WriteAllBytes(Path.Combine(root, "three.bin"), Helpers.Bytes(1300));
             File.WriteAllBytes(Path.Combine(root, "even.bin"), Helpers.Bytes(1024));
+            File.WriteAllBytes(Path.Combine(root, "one.bin"), Helpers.Bytes(100));
             File.WriteAllText(Path.Combine(outside, "x"), "secret");
-            using (Exe.Serve(root, 16901))
+            using (var exe = Exe.Serve(root, 16901))
             {
+                // A one-block session stops as it starts; once closed, the same client socket may ask again.
+                using (var c = new Tftp())
+                {
+                    Assert.Equal(Helpers.Bytes(100), c.Get(16901, "one.bin"));
+                    Assert.True(exe.WaitFor("Closed at"), exe.Log);
+                    Assert.Equal(Helpers.Bytes(100), c.Get(16901, "one.bin"));
+                }
                 using (var c = new Tftp())
                 {
                     Assert.Equal(Helpers.Bytes(1300), c.Get(16901, "three.bin"));
@@ -41,11 +50,12 @@ namespace sTFTPnet.Tests
                     Assert.Equal(Helpers.Bytes(1024), c.Get(16901, "even.bin"));
                     Assert.Equal(new[] { 512, 512, 0 }, c.BlockSizes);
                 }
-                foreach (string name in new[] { "missing.bin", "../x" })
+                // TFTP error codes: 1 file not found, 2 access violation.
+                foreach (var refused in new[] { Tuple.Create("missing.bin", 1), Tuple.Create("../x", 2) })
                     using (var c = new Tftp())
                     {
-                        Assert.Null(c.Get(16901, name));
-                        Assert.NotEqual(-1, c.ErrorCode);
+                        Assert.Null(c.Get(16901, refused.Item1));
+                        Assert.Equal(refused.Item2, c.ErrorCode);
                     }
             }
         }
@@ -62,7 +72,7 @@ namespace sTFTPnet.Tests
                 using (var c = new Tftp())
                 {
                     Assert.False(c.Put(16902, "up.bin", Helpers.Bytes(100)));
-                    Assert.NotEqual(-1, c.ErrorCode);
+                    Assert.Equal(6, c.ErrorCode);
                 }
                 Assert.Equal(Helpers.Bytes(1400), File.ReadAllBytes(file));
             }
@@ -76,7 +86,8 @@ namespace sTFTPnet.Tests
             // serverport, dataport, and the port DATA must come from (0: any other port).
             foreach (int[] mode in new[] { new[] { 16903, 0, 0 }, new[] { 16904, 16904, 16904 }, new[] { 16905, 16906, 16906 } })
                 using (Exe.Serve(root, mode[0], "-dataport " + mode[1]))
-                using (var c = new Tftp())
+                // A client that never resends: its first ACK must find the session.
+                using (var c = new Tftp { Resend = false })
                 {
                     Assert.Equal(Helpers.Bytes(1100), c.Get(mode[0], "f.bin"));
                     if (mode[2] == 0) Assert.NotEqual(mode[0], c.Peer.Port);

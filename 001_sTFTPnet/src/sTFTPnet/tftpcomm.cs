@@ -88,6 +88,10 @@ namespace sTFTPnet
 
 		private void RecieveStart()
 		{
+			// Listed before the first packet goes out, so an ACK that comes straight back finds
+			// this session.
+			oya.ClientListAddDel(this, true);
+
 			// A null packet produces the first message: ACK 0 for a write, DATA block 1 for a
 			// read.
 			RecueveDataCalc(null);

@@ -300,7 +300,8 @@ namespace sTFTPnet
 
 						if (flg)
 						{
-							SendError(errLogStr, 6, dobj.udp, dobj.remoteEndpoint);
+							// RFC 1350: 1 file not found for RRQ, 6 file already exists for WRQ.
+							SendError(errLogStr, (UInt16)(isRead ? 6 : 1), dobj.udp, dobj.remoteEndpoint);
 							LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50007);
 						}
 						else
@@ -324,7 +325,6 @@ namespace sTFTPnet
 										offender = new tftpcomm(this, fi.FullName, isRead, dobj.remoteEndpoint, serverCommUdpClient, CallbackLogWrite);
 									}
 								}
-								clientList.Add(offender);
 							}
 							catch (System.Security.SecurityException ex)
 							{
