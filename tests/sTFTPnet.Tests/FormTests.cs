@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using sTFTPnetGUI;
 using Xunit;
@@ -66,6 +69,24 @@ namespace sTFTPnet.Tests
                 Assert.Equal("Load", w["buttonLoad"].Text);
                 Assert.All(Inputs, name => Assert.True(w[name].Enabled, name));
                 Assert.True(Helpers.PortFree(16941));
+            }
+        }
+
+        [Fact]
+        public void ClientsComingInTogetherAreServedAndLoggedWhileTheWindowPaints()
+        {
+            string root = Helpers.NewDir();
+            File.WriteAllBytes(Path.Combine(root, "f.bin"), Helpers.Bytes(3000));
+            using (var w = new Window(root, 16950))
+            {
+                w.Click("buttonLoad");
+                // The sessions log from their own threads while this thread pumps the window's messages.
+                // A request resent while the server is busy can open one more session, so at least 8.
+                var gets = Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() => { using (var c = new Tftp()) return c.Get(16950, "f.bin"); }, TaskCreationOptions.LongRunning)).ToArray();
+                Func<bool> logged = () => gets.All(g => g.IsCompleted) && Regex.Matches(w.Log, "Connected From").Count >= 8;
+                Assert.True(Helpers.WaitUntil(() => { Application.DoEvents(); return logged(); }, 20000, 5), w.Log);
+                Assert.All(gets, g => Assert.Equal(Helpers.Bytes(3000), g.Result));
+                Assert.True(w.Form.Visible);
             }
         }
 

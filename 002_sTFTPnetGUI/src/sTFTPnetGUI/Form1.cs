@@ -70,10 +70,16 @@ namespace sTFTPnetGUI
         /// <summary>
         /// Replaces the whole Text on every call, so each line costs a copy of the log so far. type
         /// and no are not used. A line looks like "yyyy/MM/dd HH:mm:ss msg" with zero-padded
-        /// fields.
+        /// fields. Calls from the server's and the sessions' threads are posted to the window's
+        /// thread; BeginInvoke, because Stop runs there and waits for sessions that log.
         /// </summary>
         private void CallbackLogWriteToGui(string msg ,EventLogEntryType type,int no)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => CallbackLogWriteToGui(msg, type, no)));
+                return;
+            }
             DateTime timeStamp = DateTime.Now;
             textBoxLog.Text = textBoxLog.Text
                 + timeStamp.Year + "/"
