@@ -38,9 +38,15 @@ namespace sTFTPnet.Tests
                 Application.DoEvents();
             }
 
+            /// <summary>Waits for the condition while pumping the window's messages.</summary>
+            public bool Pump(Func<bool> condition, int ms = 10000, int every = 100)
+            {
+                return Helpers.WaitUntil(() => { Application.DoEvents(); return condition(); }, ms, every);
+            }
+
             public bool WaitForLog(string text, int ms = 10000)
             {
-                return Helpers.WaitUntil(() => { Application.DoEvents(); return Log.Contains(text); }, ms);
+                return Pump(() => Log.Contains(text), ms);
             }
 
             public void Dispose()
@@ -83,8 +89,7 @@ namespace sTFTPnet.Tests
                 // The sessions log from their own threads while this thread pumps the window's messages.
                 // A request resent while the server is busy can open one more session, so at least 8.
                 var gets = Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() => { using (var c = new Tftp()) return c.Get(16950, "f.bin"); }, TaskCreationOptions.LongRunning)).ToArray();
-                Func<bool> logged = () => gets.All(g => g.IsCompleted) && Regex.Matches(w.Log, "Connected From").Count >= 8;
-                Assert.True(Helpers.WaitUntil(() => { Application.DoEvents(); return logged(); }, 20000, 5), w.Log);
+                Assert.True(w.Pump(() => gets.All(g => g.IsCompleted) && Regex.Matches(w.Log, "Connected From").Count >= 8, 20000, 5), w.Log);
                 Assert.All(gets, g => Assert.Equal(Helpers.Bytes(3000), g.Result));
                 Assert.True(w.Form.Visible);
             }
