@@ -246,7 +246,7 @@ namespace sTFTPnet
 			try
 			{
 				// First throws when no session matches; the empty catch leaves offender null.
-				offender = clientList.AsParallel().First(obj => obj.clientIPEndPoint.Equals(dobj.remoteEndpoint));
+				offender = ClientListCopy().AsParallel().First(obj => obj.clientIPEndPoint.Equals(dobj.remoteEndpoint));
 			}
 			catch
 			{
@@ -404,6 +404,18 @@ namespace sTFTPnet
 			}
 		}
 
+		/// <summary>
+		/// Copy of clientList taken under LockObject, to be queried while sessions add and remove
+		/// themselves.
+		/// </summary>
+		private tftpcomm[] ClientListCopy()
+		{
+			lock (LockObject)
+			{
+				return clientList.ToArray();
+			}
+		}
+
 		public volatile bool IsStop = true;
 
 		//非同期での受信完了時に実行されるメソッド
@@ -458,16 +470,16 @@ namespace sTFTPnet
 					serverUdpClient = null;
 
 					// Per-session sockets belong to the sessions, so they are stopped and awaited
-					// here. ToArray is needed because each Stop removes itself from clientList.
+					// here, on copies because each Stop removes itself from clientList.
 					if (0 == commumicatePort)
 					{
-						clientList.ToArray().AsParallel().ForAll(obj => obj.Stop());
+						ClientListCopy().AsParallel().ForAll(obj => obj.Stop());
 
 						// Polls every 200 ms until every session reports IsStop.
 						do
 						{
 							// 全Hostが終了していなければWait
-							if (clientList.AsParallel().All(obj => obj.IsStop))
+							if (ClientListCopy().AsParallel().All(obj => obj.IsStop))
 							{
 								break;
 							}
