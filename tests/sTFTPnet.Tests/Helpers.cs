@@ -119,6 +119,8 @@ namespace sTFTPnet.Tests
         public IPEndPoint Peer;
         public int ErrorCode = -1;
         public readonly List<int> BlockSizes = new List<int>();
+        /// <summary>Called with the session's endpoint once it is known, before the client's next packet.</summary>
+        public Action<IPEndPoint> OnPeer;
 
         public Tftp() { Udp.Client.ReceiveTimeout = 1000; }
 
@@ -173,6 +175,7 @@ namespace sTFTPnet.Tests
                 BlockSizes.Add(got.Length - 4);
                 packet = Packet(4, block, got, 0, 0);
                 to = Peer;
+                if (block == 1 && OnPeer != null) OnPeer(Peer);
                 if (got.Length - 4 < 512) { Send(packet, to); return file.ToArray(); }
             }
         }
@@ -181,6 +184,7 @@ namespace sTFTPnet.Tests
         public bool Put(int port, string name, byte[] data)
         {
             if (Exchange(Request(2, name), new IPEndPoint(IPAddress.Loopback, port), 4, 0) == null) return false;
+            if (OnPeer != null) OnPeer(Peer);
             for (int block = 1; ; block++)
             {
                 int offset = (block - 1) * 512, count = Math.Min(512, data.Length - offset);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Xunit;
 
@@ -50,6 +51,20 @@ namespace sTFTPnet.Tests
                     Assert.Equal(Helpers.Bytes(1024), c.Get(16901, "even.bin"));
                     Assert.Equal(new[] { 512, 512, 0 }, c.BlockSizes);
                 }
+                // A packet of only an unknown opcode is logged and the download goes on.
+                using (var c = new Tftp())
+                {
+                    c.OnPeer = peer => c.Send(new byte[] { 0, 9 }, peer);
+                    Assert.Equal(Helpers.Bytes(1300), c.Get(16901, "three.bin"));
+                }
+                // Past block 65535 the block number wraps to 0 and the data goes on.
+                File.WriteAllBytes(Path.Combine(root, "big.bin"), Helpers.Bytes(65536 * 512 + 100));
+                using (var c = new Tftp { Resend = false })
+                {
+                    var get = Task.Run(() => c.Get(16901, "big.bin"));
+                    Assert.True(get.Wait(60000));
+                    Assert.Equal(Helpers.Bytes(65536 * 512 + 100), get.Result);
+                }
                 // TFTP error codes: 1 file not found, 2 access violation.
                 foreach (var refused in new[] { Tuple.Create("missing.bin", 1), Tuple.Create("../x", 2) })
                     using (var c = new Tftp())
@@ -75,6 +90,19 @@ namespace sTFTPnet.Tests
                     Assert.Equal(6, c.ErrorCode);
                 }
                 Assert.Equal(Helpers.Bytes(1400), File.ReadAllBytes(file));
+
+                // A block 1 from another host is not written; the client's own upload is.
+                using (var other = new Tftp())
+                using (var c = new Tftp { OnPeer = peer => { var data = new byte[516]; data[1] = 3; data[3] = 1; other.Send(data, peer); } })
+                    Assert.True(c.Put(16902, "two.bin", Helpers.Bytes(1400)));
+                Assert.True(Helpers.WaitUntil(() => File.ReadAllBytes(Path.Combine(root, "two.bin")).Length == 1400, 5000));
+                Assert.Equal(Helpers.Bytes(1400), File.ReadAllBytes(Path.Combine(root, "two.bin")));
+
+                // Past block 65535 the block number wraps to 0 and the upload goes on. The request is
+                // not resent: a busy server can read the resend before the first session is listed.
+                using (var c = new Tftp { Resend = false }) Assert.True(c.Put(16902, "big.bin", Helpers.Bytes(65536 * 512 + 100)));
+                Assert.True(Helpers.WaitUntil(() => new FileInfo(Path.Combine(root, "big.bin")).Length == 65536 * 512 + 100, 5000));
+                Assert.Equal(Helpers.Bytes(65536 * 512 + 100), File.ReadAllBytes(Path.Combine(root, "big.bin")));
             }
         }
 

@@ -30,6 +30,8 @@ namespace sTFTPnet
 		string clientIPEndPointStr;
 		bool IsUpload;
 		UInt16 blockNo;
+		// A read's count of acknowledged blocks, which goes on past 65535 where blockNo wraps.
+		int blockCount;
 
 		private FileStream fileStream;
 
@@ -66,6 +68,10 @@ namespace sTFTPnet
 				}
 				catch
 				{
+					if (clientUdpClient != null)
+					{
+						clientUdpClient.Close();
+					}
 					clientUdpClient = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
 				}
 			}
@@ -227,8 +233,9 @@ namespace sTFTPnet
 							case TFTPopcode.DATA:
 								myblockNo = tftpserver.CalculateMain(ref hako);
 								// Only the next block is written; a repeated or out-of-order block
-								// gets the current ACK again and is not written twice.
-								if (myblockNo == (blockNo + 1))
+								// gets the current ACK again and is not written twice. After block
+								// 65535 the next one is 0.
+								if (myblockNo == (UInt16)(blockNo + 1))
 								{
 									// A DATA packet of exactly four bytes leaves hako null: an
 									// empty last block, which ends the upload.
@@ -284,7 +291,9 @@ namespace sTFTPnet
 							myblockNo = tftpserver.CalculateMain(ref hako);
 							// The acknowledged number becomes blockNo and the next DATA carries
 							// blockNo + 1, so an ACK for an older block resends the block after
-							// it.
+							// it. blockCount moves by the same step, across the wrap from 65535
+							// to 0.
+							blockCount += (Int16)(myblockNo - blockNo);
 							blockNo = myblockNo;
 							break;
 
@@ -305,8 +314,8 @@ namespace sTFTPnet
 					// Example: after ACK 3, pos = 3 * 512 = 1536 and block 4 carries bytes 1536 to
 					// 2047. A file of exactly 1024 bytes ends with an empty block 3, read at pos
 					// 1024.
-					long pos = blockNo * tftpserver.BlockSize;
-					if (pos <= fileStream.Length)
+					long pos = (long)blockCount * tftpserver.BlockSize;
+					if ((0 <= pos) && (pos <= fileStream.Length))
 					{
 						fileStream.Position = pos;
 						sendArray = new byte[tftpserver.BlockSize];
@@ -319,8 +328,8 @@ namespace sTFTPnet
 					}
 					else
 					{
-						// An ACK pointing past the end sends nothing and ends the session without
-						// the pause.
+						// An ACK pointing past the end, or before the start, sends nothing and ends
+						// the session without the pause.
 						nextReadSize = 0;
 						ms = null;
 					}
@@ -380,14 +389,18 @@ namespace sTFTPnet
 				byte[] receiveBytes = u.EndReceive(ar, ref RemoteIpEndPoint);
 				if (RemoteIpEndPoint != null)
 				{
-					if (receiveBytes != null)
+					// Only the client's packets are handled; RecueveDataCalc starts the next
+					// receive itself.
+					if ((receiveBytes != null) && clientIPEndPoint.Equals(RemoteIpEndPoint))
 					{
 						//取得したデータ処理を行うメソッドへ
 						RecueveDataCalc(receiveBytes);
 					}
-
-					//再度受信開始
-					u.BeginReceive(ReceiveCallback, u);
+					else
+					{
+						//再度受信開始
+						u.BeginReceive(ReceiveCallback, u);
+					}
 				}
 			}
 			catch (SocketException ex)
@@ -441,7 +454,7 @@ namespace sTFTPnet
 					break;
 
 				default:
-					str += "Unknown ErrorMessage=(" + source.ToString() + ")" + BitConverter.ToString(hako);
+					str += "Unknown ErrorMessage=(" + source.ToString() + ")" + ((hako == null) ? "" : BitConverter.ToString(hako));
 					break;
 			}
 

@@ -200,6 +200,10 @@ namespace sTFTPnet
 				}
 				catch
 				{
+					if (udp != null)
+					{
+						udp.Close();
+					}
 					udp = new UdpClient(new IPEndPoint(IPAddress.Any, port));
 				}
 			}
