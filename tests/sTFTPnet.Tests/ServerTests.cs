@@ -211,15 +211,19 @@ namespace sTFTPnet.Tests
         public void GuiOptionStartsTheGuiBesideTheExeOrSaysItIsMissing()
         {
             string root = Helpers.NewDir();
-            using (var exe = new Exe("-gui -path \"" + root + "\" -serverhost 127.0.0.1 -serverport 16912 -timeout 5"))
-                Assert.True(exe.Process.WaitForExit(10000), exe.Log);
-            string gui = null;
-            Assert.True(Helpers.WaitUntil(() => (gui = GuiProcess(root)) != null, 10000));
-            try
+            // A root with a trailing backslash (the same folder under MONO_IOMAP) reaches the GUI whole.
+            foreach (string path in new[] { root, root + "\\" })
             {
-                Assert.Contains("sTFTPnetGUI.exe\0-path\0" + root + "\0-serverhost\0127.0.0.1\0-serverport\016912\0-dataport\00\0-timeout\05", File.ReadAllText("/proc/" + gui + "/cmdline"));
+                using (var exe = new Exe("-gui -path \"" + path.Replace("\\", "\\\\") + "\" -serverhost 127.0.0.1 -serverport 16912 -timeout 5"))
+                    Assert.True(exe.Process.WaitForExit(10000), exe.Log);
+                string gui = null;
+                Assert.True(Helpers.WaitUntil(() => (gui = GuiProcess(path)) != null, 10000));
+                try
+                {
+                    Assert.Contains("sTFTPnetGUI.exe\0-path\0" + path + "\0-serverhost\0127.0.0.1\0-serverport\016912\0-dataport\00\0-timeout\05", File.ReadAllText("/proc/" + gui + "/cmdline"));
+                }
+                finally { Process.GetProcessById(int.Parse(gui)).Kill(); }
             }
-            finally { Process.GetProcessById(int.Parse(gui)).Kill(); }
 
             string alone = Helpers.NewDir();
             File.Copy(Path.Combine(Helpers.Bin, "sTFTPnet.exe"), Path.Combine(alone, "sTFTPnet.exe"));

@@ -264,8 +264,10 @@ namespace sTFTPnet
 					s = "";
 					if (ts.rootPath != null && 0 < ts.rootPath.Length)
 					{
-						// Quotes are stripped so a path cannot break out of its quoted argument.
-						s += "-path \""+ ts.rootPath.Replace("\"", "")+"\" ";
+						// Quotes are stripped so a path cannot break out of its quoted argument, and
+						// trailing backslashes are doubled so the last one does not escape the
+						// closing quote.
+						s += "-path \""+ System.Text.RegularExpressions.Regex.Replace(ts.rootPath.Replace("\"", ""), @"\\+$", "$0$0")+"\" ";
 					}
 
 					// serverIPAddressStr is read without a null check, so it must default to a
