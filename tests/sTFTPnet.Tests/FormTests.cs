@@ -134,11 +134,12 @@ namespace sTFTPnet.Tests
                 Assert.False(same.Checked);
                 w.Form.CommPort = 16944;
                 Assert.True(same.Checked);
-                // A click goes through CheckState, which raises CheckStateChanged under Mono too.
-                same.CheckState = CheckState.Unchecked;
+                // As -dataport then -serverport set them: the second port does not carry over.
                 w.Form.ServerPort = 16945;
                 Assert.False(same.Checked);
+                Assert.Equal(16944, w.Form.CommPort);
 
+                // A click goes through CheckState, which raises CheckStateChanged under Mono too.
                 same.CheckState = CheckState.Checked;
                 Assert.Equal(16945, w.Form.CommPort);
                 ((NumericUpDown)w["numericUpDownServer"]).Value = 16946;

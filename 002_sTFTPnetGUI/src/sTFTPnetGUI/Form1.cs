@@ -230,6 +230,8 @@ namespace sTFTPnetGUI
         }
         private void PortSet(ref NumericUpDown obj, ushort v)
         {
+            // Unlinked first, so the new value does not carry over to the other port.
+            checkBoxIsSame.Checked = false;
             UpDownSet(ref obj, v);
             PortCheck();
         }
