@@ -54,9 +54,9 @@ namespace stftpnet
         private void ErrorDataSend(int ErrorCode, String ErrorMsg)
         {
             byte[] msgByteA, sendByte;
-            msgByteA = System.Text.Encoding.Unicode.GetBytes(ErrorMsg);
+            msgByteA = System.Text.Encoding.GetEncoding("shift_jis").GetBytes(ErrorMsg);
             long l = msgByteA.Length;
-            sendByte = new byte[l + 4];
+            sendByte = new byte[l + 5];
             sendByte[0] = 0;
             sendByte[1] = 5;
             sendByte[2] = 0;
@@ -125,19 +125,20 @@ namespace stftpnet
                 sts = iByte[0] + iByte[1];
                 if (sts == 5)
                 {
-                    l = iByte.Length - 2;
+                    l = iByte.Length - 4;
                     string ErrMsg = "NoMessage";
                     if (0 < l)
                     {
                         getByte = new byte[l];
                         for (i = 0; i < l; i++)
                         {
-                            getByte[i] = iByte[2 + i];
+                            getByte[i] = iByte[4 + i];
 
                         }
                         ErrMsg = System.Text.Encoding.GetEncoding("shift_jis").GetString(getByte);
                     }
                     myForm1.LogWrite(this.remoteIPEndPoint, "ErrorMsg Recieved - " + ErrMsg,false);
+                    IsEnd = true;
                 }
                 else
                 {
@@ -211,7 +212,7 @@ namespace stftpnet
                                     myForm1.LogWrite(this.remoteIPEndPoint, "ReadMode - FileName=" + FileName, false);
                                     if (System.IO.File.Exists(FileName))
                                     {
-                                        myFileStream = new System.IO.FileStream(FileName, System.IO.FileMode.Open);
+                                        myFileStream = new System.IO.FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                                         l = myFileStream.Length;
                                         fileByte = new byte[l];
                                         for (i = 0; i < l; i++)
@@ -256,7 +257,9 @@ namespace stftpnet
                         {
                             if (sts == 4)
                             {
-                                DateSend(blockRecieve + 1);
+                                // BlockCodeCount counts acknowledged blocks on past the wrap of 65535 to 0.
+                                BlockCodeCount += (short)(blockRecieve - BlockCodeCount);
+                                DateSend(BlockCodeCount + 1);
                             }
                             else
                             {
@@ -271,12 +274,13 @@ namespace stftpnet
                                 if (getByte == null)
                                 {
                                     l = 0;
+                                    IsEnd = true;
                                 }
                                 else
                                 {
-                                    if (BlockCodeCount == blockRecieve)
+                                    if ((ushort)BlockCodeCount == blockRecieve)
                                     {
-                                        myFileStream = new System.IO.FileStream(FileName, System.IO.FileMode.Append);
+                                        myFileStream = new System.IO.FileStream(FileName, BlockCodeCount == 1 ? System.IO.FileMode.Create : System.IO.FileMode.Append);
                                         l = getByte.Length;
                                         myFileStream.Write(getByte, 0, System.Convert.ToInt32(l));
                                         myFileStream.Close();
@@ -288,13 +292,14 @@ namespace stftpnet
                                     }
                                     else
                                     {
+                                        // Out of order: the last block written is acknowledged again.
                                         if (BlockCodeCount < blockRecieve)
                                         {
-                                            SendBlockAck = blockRecieve;
+                                            SendBlockAck = BlockCodeCount - 1;
                                         }
                                         else
                                         {
-                                            SendBlockAck = BlockCodeCount;
+                                            SendBlockAck = BlockCodeCount - 1;
                                         }
                                     }
                                 }
