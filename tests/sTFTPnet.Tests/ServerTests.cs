@@ -58,12 +58,13 @@ namespace sTFTPnet.Tests
                     Assert.Equal(Helpers.Bytes(1300), c.Get(16901, "three.bin"));
                 }
                 // Past block 65535 the block number wraps to 0 and the data goes on.
-                File.WriteAllBytes(Path.Combine(root, "big.bin"), Helpers.Bytes(65536 * 512 + 100));
+                byte[] big = Helpers.Bytes(65536 * 512 + 100);
+                File.WriteAllBytes(Path.Combine(root, "big.bin"), big);
                 using (var c = new Tftp { Resend = false })
                 {
                     var get = Task.Run(() => c.Get(16901, "big.bin"));
                     Assert.True(get.Wait(60000));
-                    Assert.Equal(Helpers.Bytes(65536 * 512 + 100), get.Result);
+                    Assert.Equal(big, get.Result);
                 }
                 // TFTP error codes: 1 file not found, 2 access violation.
                 foreach (var refused in new[] { Tuple.Create("missing.bin", 1), Tuple.Create("../x", 2) })
@@ -100,9 +101,11 @@ namespace sTFTPnet.Tests
 
                 // Past block 65535 the block number wraps to 0 and the upload goes on. The request is
                 // not resent: a busy server can read the resend before the first session is listed.
-                using (var c = new Tftp { Resend = false }) Assert.True(c.Put(16902, "big.bin", Helpers.Bytes(65536 * 512 + 100)));
-                Assert.True(Helpers.WaitUntil(() => new FileInfo(Path.Combine(root, "big.bin")).Length == 65536 * 512 + 100, 5000));
-                Assert.Equal(Helpers.Bytes(65536 * 512 + 100), File.ReadAllBytes(Path.Combine(root, "big.bin")));
+                byte[] big = Helpers.Bytes(65536 * 512 + 100);
+                string bigFile = Path.Combine(root, "big.bin");
+                using (var c = new Tftp { Resend = false }) Assert.True(c.Put(16902, "big.bin", big));
+                Assert.True(Helpers.WaitUntil(() => new FileInfo(bigFile).Length == big.Length, 5000));
+                Assert.Equal(big, File.ReadAllBytes(bigFile));
             }
         }
 

@@ -292,15 +292,8 @@ namespace stftpnet
                                     }
                                     else
                                     {
-                                        // Out of order: the last block written is acknowledged again.
-                                        if (BlockCodeCount < blockRecieve)
-                                        {
-                                            SendBlockAck = BlockCodeCount - 1;
-                                        }
-                                        else
-                                        {
-                                            SendBlockAck = BlockCodeCount - 1;
-                                        }
+                                        // Out of order, ahead or behind: the last block written is acknowledged again.
+                                        SendBlockAck = BlockCodeCount - 1;
                                     }
                                 }
                                 myForm1.LogWrite(this.remoteIPEndPoint, "DataRecieve BlockCode=" + blockRecieve.ToString(), false);
