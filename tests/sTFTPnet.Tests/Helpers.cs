@@ -16,7 +16,7 @@ namespace sTFTPnet.Tests
         static readonly string TestBin = Path.GetDirectoryName(typeof(Helpers).Assembly.Location);
 
         /// <summary>The GUI's output folder, which holds both exes: .../bin/CONFIG/TFM of the same build.</summary>
-        public static readonly string Bin = Path.GetFullPath(Path.Combine(TestBin, "../../../../../002_sTFTPnetGUI/src/sTFTPnetGUI/bin",
+        public static readonly string Bin = Path.GetFullPath(Path.Combine(TestBin, "../../../../../src/sTFTPnetGUI/bin",
             new DirectoryInfo(TestBin).Parent.Name, new DirectoryInfo(TestBin).Name));
 
         public static string NewDir()
