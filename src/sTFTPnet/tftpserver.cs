@@ -246,26 +246,26 @@ namespace sTFTPnet
 				flgOneSocket = true;
 			}
 
-			tftpcomm offender = null;
+			tftpcomm session = null;
 			try
 			{
-				// First throws when no session matches; the empty catch leaves offender null.
-				offender = ClientListCopy().AsParallel().First(obj => obj.clientIPEndPoint.Equals(dobj.remoteEndpoint));
+				// First throws when no session matches; the empty catch leaves session null.
+				session = ClientListCopy().AsParallel().First(obj => obj.clientIPEndPoint.Equals(dobj.remoteEndpoint));
 			}
 			catch
 			{
 			}
 
-			if (flgOneSocket && (offender == null))
+			if (flgOneSocket && (session == null))
 			{
 				// サーバリクエストから処理
 				// リクエストの解釈
 				ushort source;
 				TFTPopcode opcode = tftpserver.Calculate(ref dobj.recieveArray, out source);
 
-				// isRead is passed as tftpcomm's iIsUpload: false for RRQ, whose file is read and
-				// sent, true for WRQ. flg holds the existence that counts as an error.
-				bool isRead = true;
+				// isUpload is false for RRQ, whose file is read and sent, and true for WRQ. flg holds
+				// the existence that counts as an error.
+				bool isUpload = true;
 				bool flg = true;
 
 				string errLogStr = "File Exists Error\r\n";
@@ -273,7 +273,7 @@ namespace sTFTPnet
 				{
 					case TFTPopcode.RRQ:
 						// これが正常
-						isRead = false;
+						isUpload = false;
 						flg = false;
 
 						errLogStr = "File Not Exists Error\r\n";
@@ -305,7 +305,7 @@ namespace sTFTPnet
 						if (flg)
 						{
 							// RFC 1350: 1 file not found for RRQ, 6 file already exists for WRQ.
-							SendError(errLogStr, (UInt16)(isRead ? 6 : 1), dobj.udp, dobj.remoteEndpoint);
+							SendError(errLogStr, (UInt16)(isUpload ? 6 : 1), dobj.udp, dobj.remoteEndpoint);
 							LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50007);
 						}
 						else
@@ -316,17 +316,17 @@ namespace sTFTPnet
 								// address the request came in on.
 								if (commumicatePort == 0)
 								{
-									offender = new tftpcomm(this, fi.FullName, isRead, dobj.remoteEndpoint, ((IPEndPoint)dobj.udp.Client.LocalEndPoint).Address, CallbackLogWrite);
+									session = new tftpcomm(this, fi.FullName, isUpload, dobj.remoteEndpoint, ((IPEndPoint)dobj.udp.Client.LocalEndPoint).Address, CallbackLogWrite);
 								}
 								else
 								{
 									if (serverCommUdpClient == null)
 									{
-										offender = new tftpcomm(this, fi.FullName, isRead, dobj.remoteEndpoint, serverUdpClient, CallbackLogWrite);
+										session = new tftpcomm(this, fi.FullName, isUpload, dobj.remoteEndpoint, serverUdpClient, CallbackLogWrite);
 									}
 									else
 									{
-										offender = new tftpcomm(this, fi.FullName, isRead, dobj.remoteEndpoint, serverCommUdpClient, CallbackLogWrite);
+										session = new tftpcomm(this, fi.FullName, isUpload, dobj.remoteEndpoint, serverCommUdpClient, CallbackLogWrite);
 									}
 								}
 							}
@@ -366,14 +366,14 @@ namespace sTFTPnet
 					LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50003);
 				}
 			}
-			else if (offender != null)
+			else if (session != null)
 			{
 				// With per-session sockets, or a separate data port, packets from a known client
 				// that reach serverPort are dropped; only the session's socket carries its
 				// traffic.
 				if (!flgOneSocket || (serverPort == commumicatePort))
 				{
-					offender.RecueveDataCalc(dobj.recieveArray);
+					session.RecueveDataCalc(dobj.recieveArray);
 				}
 			}
 		}
