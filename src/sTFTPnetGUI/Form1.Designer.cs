@@ -241,7 +241,7 @@ namespace sTFTPnetGUI
             this.buttonExit.Text = global::sTFTPnetGUI.Properties.Resources.ExitText;
             this.toolTip1.SetToolTip(this.buttonExit, global::sTFTPnetGUI.Properties.Resources.ExitTooltip);
             this.buttonExit.UseVisualStyleBackColor = true;
-            this.buttonExit.Click += new System.EventHandler(this.button1_Click);
+            this.buttonExit.Click += new System.EventHandler(this.buttonExit_Click);
             // 
             // Form1
             // 

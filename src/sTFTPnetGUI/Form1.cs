@@ -254,7 +254,7 @@ namespace sTFTPnetGUI
         /// 次回再起動時に起動できなくなる可能性があるので
         /// 必ず行う
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonExit_Click(object sender, EventArgs e)
         {
             // Stops the running server before exiting, as the summary above requires.
             if (buttonLoad.Text == Properties.Resources.ButtonTextStop)
