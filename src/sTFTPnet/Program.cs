@@ -68,7 +68,7 @@ namespace sTFTPnet
 						break;
 					case "-dataport":
 						// Zero means no fixed data port.
-						ts.commumicatePort = (ushort)argsInt(args, ref i, 0);
+						ts.communicatePort = (ushort)argsInt(args, ref i, 0);
 						break;
 					case "-timeout":
 						ts.timeout=(ushort)argsInt(args, ref i, 30);
@@ -140,8 +140,8 @@ namespace sTFTPnet
 						}
 						try
 						{
-							UInt16 pvalue = Convert.ToUInt16(RegKey.GetValue("dataport", ts.commumicatePort));
-							ts.commumicatePort=pvalue;
+							UInt16 pvalue = Convert.ToUInt16(RegKey.GetValue("dataport", ts.communicatePort));
+							ts.communicatePort=pvalue;
 						}
 						catch
 						{
@@ -279,7 +279,7 @@ namespace sTFTPnet
 					}
 							
 					s += "-serverport " + ts.serverPort.ToString()+" ";
-					s += "-dataport " + ts.commumicatePort.ToString() + " ";
+					s += "-dataport " + ts.communicatePort.ToString() + " ";
 					s += "-timeout " + ts.timeout.ToString() + " ";
 					ps.Arguments = s;
 

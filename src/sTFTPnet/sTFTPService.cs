@@ -79,7 +79,7 @@ namespace sTFTPnet
 					// call, so assigning it after Start still reaches them.
 					tftpserver.onLogWrite = new LogWrite(CallbackLogWrite);
 					string msg = DataObj.EventLogSourceName + "(NTService) is Started\r\n";
-					msg += tftpserver.serverIPAddressStr + ":" + tftpserver.serverPort.ToString() + "@" + tftpserver.commumicatePort.ToString() + "/" + tftpserver.rootPath;
+					msg += tftpserver.serverIPAddressStr + ":" + tftpserver.serverPort.ToString() + "@" + tftpserver.communicatePort.ToString() + "/" + tftpserver.rootPath;
 					LogWriteExec(msg, EventLogEntryType.Information, 1123);
 				}
 			}

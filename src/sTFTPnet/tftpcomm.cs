@@ -100,7 +100,7 @@ namespace sTFTPnet
 
 			// A null packet produces the first message: ACK 0 for a write, DATA block 1 for a
 			// read.
-			RecueveDataCalc(null);
+			ReceiveDataCalc(null);
 
 			// Every handled packet resets CountTimeout; with timeout 30 the session stops in the
 			// 31st idle second. The loop ends once IsStop is set.
@@ -201,7 +201,7 @@ namespace sTFTPnet
 		/// transfer goes on; any other value ends it. Calculate and CalculateMain each strip two
 		/// bytes from hako.
 		/// </summary>
-		public void RecueveDataCalc(byte[] hako)
+		public void ReceiveDataCalc(byte[] hako)
 		{
 			CountTimeout = 0;
 			byte[] sendArray;
@@ -389,12 +389,12 @@ namespace sTFTPnet
 				byte[] receiveBytes = u.EndReceive(ar, ref RemoteIpEndPoint);
 				if (RemoteIpEndPoint != null)
 				{
-					// Only the client's packets are handled; RecueveDataCalc starts the next
+					// Only the client's packets are handled; ReceiveDataCalc starts the next
 					// receive itself.
 					if ((receiveBytes != null) && clientIPEndPoint.Equals(RemoteIpEndPoint))
 					{
 						//取得したデータ処理を行うメソッドへ
-						RecueveDataCalc(receiveBytes);
+						ReceiveDataCalc(receiveBytes);
 					}
 					else
 					{

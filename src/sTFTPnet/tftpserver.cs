@@ -12,7 +12,7 @@ namespace sTFTPnet
 {
 	/// <summary>
 	/// Listens on serverPort for RRQ and WRQ, checks the path against rootPath and starts one
-	/// tftpcomm per client. commumicatePort 0 gives each session its own socket; otherwise sessions
+	/// tftpcomm per client. communicatePort 0 gives each session its own socket; otherwise sessions
 	/// share one socket and this class routes packets by remote endpoint.
 	/// </summary>
 	public class tftpserver
@@ -30,7 +30,7 @@ namespace sTFTPnet
 		public string serverIPAddressStr;
 
 		public UInt16 serverPort;
-		public UInt16 commumicatePort;
+		public UInt16 communicatePort;
 		private UdpClient serverUdpClient;
 		private UdpClient serverCommUdpClient;
 		public int timeout = DefaultTimeout;
@@ -75,7 +75,7 @@ namespace sTFTPnet
 			serverIPAddressStr = iServerHost;
 			serverPort = iServerPort;
 
-			commumicatePort = iCommPort;
+			communicatePort = iCommPort;
 
 			rootPath = iRootPath;
 		}
@@ -92,7 +92,7 @@ namespace sTFTPnet
 
 			serverIPAddressStr = "";
 			serverPort = DefaultServerPort;
-			commumicatePort = DefaultCommPort;
+			communicatePort = DefaultCommPort;
 			serverCommUdpClient = null;
 			clientList = new List<tftpcomm>();
 			rootPath = "";
@@ -118,15 +118,15 @@ namespace sTFTPnet
 							serverUdpClient.BeginReceive(ReceiveServerCallback, serverUdpClient);
 
 							serverCommUdpClient = null;
-							// A separate data socket opens only when commumicatePort is nonzero
+							// A separate data socket opens only when communicatePort is nonzero
 							// and differs from serverPort; equal ports share serverUdpClient.
-							if (0 != commumicatePort)
+							if (0 != communicatePort)
 							{
-								if (serverPort != commumicatePort)
+								if (serverPort != communicatePort)
 								{
 									try
 									{
-										serverCommUdpClient = CreateUDPServer(serverIPAddressStr, commumicatePort);
+										serverCommUdpClient = CreateUDPServer(serverIPAddressStr, communicatePort);
 										serverCommUdpClient.BeginReceive(ReceiveServerCallback, serverCommUdpClient);
 									}
 									catch (Exception ex)
@@ -137,7 +137,7 @@ namespace sTFTPnet
 							}
 
 							string msg = "Server=" + serverIPAddressStr + ":" + serverPort.ToString() + "\r\n";
-							msg = msg + "DataPort=" + commumicatePort.ToString() + "\r\n";
+							msg = msg + "DataPort=" + communicatePort.ToString() + "\r\n";
 							msg = msg + "Rootpath=" + rootPath + "\r\n";
 							msg = msg + "Timeout=" + timeout.ToString() + "(sec)";
 
@@ -237,7 +237,7 @@ namespace sTFTPnet
 		/// Runs on a pool task per datagram. A packet on the serverPort socket from an unknown
 		/// endpoint is a new request; one from a known endpoint belongs to its session.
 		/// </summary>
-		private void RecueveDataCalc(DataObj dobj)
+		private void ReceiveDataCalc(DataObj dobj)
 		{
 			// 共通かの判定
 			bool flgOneSocket = false;
@@ -312,9 +312,9 @@ namespace sTFTPnet
 						{
 							try
 							{
-								// With commumicatePort 0 the session binds a new socket on the
+								// With communicatePort 0 the session binds a new socket on the
 								// address the request came in on.
-								if (commumicatePort == 0)
+								if (communicatePort == 0)
 								{
 									session = new tftpcomm(this, fi.FullName, isUpload, dobj.remoteEndpoint, ((IPEndPoint)dobj.udp.Client.LocalEndPoint).Address, CallbackLogWrite);
 								}
@@ -371,9 +371,9 @@ namespace sTFTPnet
 				// With per-session sockets, or a separate data port, packets from a known client
 				// that reach serverPort are dropped; only the session's socket carries its
 				// traffic.
-				if (!flgOneSocket || (serverPort == commumicatePort))
+				if (!flgOneSocket || (serverPort == communicatePort))
 				{
-					session.RecueveDataCalc(dobj.recieveArray);
+					session.ReceiveDataCalc(dobj.recieveArray);
 				}
 			}
 		}
@@ -439,7 +439,7 @@ namespace sTFTPnet
 					// once.
 					Task.Factory.StartNew(o =>
 					 {
-						 RecueveDataCalc((DataObj)o);
+						 ReceiveDataCalc((DataObj)o);
 					 }, new DataObj(receiveBytes, RemoteIpEndPoint, u));
 				}
 				//再度受信開始
@@ -475,7 +475,7 @@ namespace sTFTPnet
 
 					// Per-session sockets belong to the sessions, so they are stopped and awaited
 					// here, on copies because each Stop removes itself from clientList.
-					if (0 == commumicatePort)
+					if (0 == communicatePort)
 					{
 						ClientListCopy().AsParallel().ForAll(obj => obj.Stop());
 

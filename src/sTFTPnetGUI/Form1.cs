@@ -132,7 +132,7 @@ namespace sTFTPnetGUI
                     temptftpserver = new sTFTPnet.tftpserver();
                     temptftpserver.serverIPAddressStr = textBoxServer.Text;
                     temptftpserver.serverPort = (ushort)numericUpDownServer.Value;
-                    temptftpserver.commumicatePort = (ushort)numericUpDownCommPort.Value;
+                    temptftpserver.communicatePort = (ushort)numericUpDownCommPort.Value;
                     temptftpserver.rootPath = textBoxRootPath.Text;
                     temptftpserver.timeout = (int)numericUpDownTimeout.Value;
                     temptftpserver.onLogWrite += CallbackLogWriteToGui;
