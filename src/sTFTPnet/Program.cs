@@ -64,18 +64,18 @@ namespace sTFTPnet
 						break;
 					case "-serverport":
 						// A missing or unparsable value gives 69, the TFTP well-known port.
-						ts.serverPort=(ushort)argsInt(args, ref i, 69);
+						ts.serverPort=argsInt(args, ref i, tftpserver.DefaultServerPort);
 						break;
 					case "-dataport":
 						// Zero means no fixed data port.
-						ts.communicatePort = (ushort)argsInt(args, ref i, 0);
+						ts.communicatePort = argsInt(args, ref i, tftpserver.DefaultCommPort);
 						break;
 					case "-timeout":
-						ts.timeout=(ushort)argsInt(args, ref i, 30);
+						ts.timeout=argsInt(args, ref i, tftpserver.DefaultTimeout);
 						// Values 0 to 2 are rejected and replaced by 30, not clamped.
-						if (ts.timeout<3)
+						if (ts.timeout<tftpserver.MinTimeout)
 						{
-							ts.timeout=30;
+							ts.timeout=tftpserver.DefaultTimeout;
 						}
 						break;
 					case "-registry":
@@ -132,16 +132,14 @@ namespace sTFTPnet
 							// The current value is passed as the GetValue default, so a missing
 							// name keeps it. A value that won't convert to UInt16, for example
 							// 70000 or text, is swallowed and also keeps it.
-							UInt16 pvalue = Convert.ToUInt16(RegKey.GetValue("serverport", ts.serverPort));
-							ts.serverPort=pvalue;
+							ts.serverPort=Convert.ToUInt16(RegKey.GetValue("serverport", ts.serverPort));
 						}
 						catch
 						{
 						}
 						try
 						{
-							UInt16 pvalue = Convert.ToUInt16(RegKey.GetValue("dataport", ts.communicatePort));
-							ts.communicatePort=pvalue;
+							ts.communicatePort=Convert.ToUInt16(RegKey.GetValue("dataport", ts.communicatePort));
 						}
 						catch
 						{
@@ -152,7 +150,7 @@ namespace sTFTPnet
 							// Registry timeouts must be above 3, while the command line accepts 3
 							// itself; a rejected value keeps the earlier timeout instead of
 							// falling back to 30.
-							if (pvalue>3)
+							if (pvalue>tftpserver.MinTimeout)
 							{
 								ts.timeout=pvalue;
 							}
@@ -411,9 +409,9 @@ namespace sTFTPnet
 			Console.Error.WriteLine("" + mod + " [options]");
 			Console.Error.WriteLine("  -Path <<publicpath>>");
 			Console.Error.WriteLine("  -ServerHost <<serverbind>>");
-			Console.Error.WriteLine("  -ServerPort <<serverport>>(Default="+((UInt16)69).ToString()+"/udp)");
-			Console.Error.WriteLine("  -DataPort <<dataPort>> ("+((UInt16)0).ToString()+": efemeral(default)");
-			Console.Error.WriteLine("  -Timeout <<sec>>(>" + ((UInt16)3).ToString()+")(Default=" + ((UInt16)30).ToString()+")");
+			Console.Error.WriteLine("  -ServerPort <<serverport>>(Default="+tftpserver.DefaultServerPort.ToString()+"/udp)");
+			Console.Error.WriteLine("  -DataPort <<dataPort>> ("+tftpserver.DefaultCommPort.ToString()+": efemeral(default)");
+			Console.Error.WriteLine("  -Timeout <<sec>>(>" + tftpserver.MinTimeout.ToString()+")(Default=" + tftpserver.DefaultTimeout.ToString()+")");
 			Console.Error.WriteLine("  -Registry");
 			Console.Error.WriteLine("  -Install");
 			Console.Error.WriteLine("  -Uninstall");

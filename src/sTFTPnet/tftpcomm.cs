@@ -112,7 +112,7 @@ namespace sTFTPnet
 					CountTimeout++;
 					if (oya.timeout < CountTimeout)
 					{
-						LogWriteExec("Timeout From (" + clientIPEndPointStr + ")", System.Diagnostics.EventLogEntryType.Error, 50015);
+						LogWriteExec("Timeout From (" + clientIPEndPointStr + ")", System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.TimeoutError);
 						this.Stop();
 					}
 				} while (!IsStop);
@@ -161,7 +161,7 @@ namespace sTFTPnet
 			{
 				msg = msg + "(Read)";
 			}
-			LogWriteExec(msg, System.Diagnostics.EventLogEntryType.Information, 50000);
+			LogWriteExec(msg, System.Diagnostics.EventLogEntryType.Information, (int)TFTPErrorCode.Connected);
 		}
 
 		private void CreateBlockNo(ref System.IO.MemoryStream mem)
@@ -185,7 +185,7 @@ namespace sTFTPnet
 			mem.WriteByte(hako[0]);
 
 			// ErrorNo
-			hako = BitConverter.GetBytes((UInt16)5);
+			hako = BitConverter.GetBytes((UInt16)TFTPSendErrorCode.FileIOError);
 			mem.WriteByte(hako[1]);
 			mem.WriteByte(hako[0]);
 
@@ -406,7 +406,7 @@ namespace sTFTPnet
 			catch (SocketException ex)
 			{
 				string str = "受信エラー(" + clientIPEndPointStr + ")(ErroeCode=" + ex.ErrorCode.ToString() + ")\r\n(" + ex.Message + ")";
-				LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, 50006);
+				LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.RecievedError);
 				Stop();
 			}
 			catch (System.ObjectDisposedException ex)
@@ -416,7 +416,7 @@ namespace sTFTPnet
 				if (!IsStop)
 				{
 					string str = "Socketは閉じられています(" + clientIPEndPointStr + ")。\r\n" + ex.ToString();
-					LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, 50005);
+					LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.SocketError);
 					Stop();
 				}
 			}
@@ -498,7 +498,7 @@ namespace sTFTPnet
 				oya.ClientListAddDel(this, false);
 
 				string str = "Closed at (" + clientIPEndPointStr + ")";
-				LogWriteExec(str, System.Diagnostics.EventLogEntryType.Information, 50001);
+				LogWriteExec(str, System.Diagnostics.EventLogEntryType.Information, (int)TFTPErrorCode.Closed);
 			}
 		}
 

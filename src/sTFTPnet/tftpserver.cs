@@ -141,7 +141,7 @@ namespace sTFTPnet
 							msg = msg + "Rootpath=" + rootPath + "\r\n";
 							msg = msg + "Timeout=" + timeout.ToString() + "(sec)";
 
-							LogWriteExec(msg, System.Diagnostics.EventLogEntryType.Information, 50008);
+							LogWriteExec(msg, System.Diagnostics.EventLogEntryType.Information, (int)TFTPErrorCode.Started);
 							IsStop = false;
 						}
 						catch (Exception ex)
@@ -217,9 +217,6 @@ namespace sTFTPnet
 			// On Windows, a zero 4-byte input switches off SIO_UDP_CONNRESET, so an ICMP
 			// port-unreachable from a departed client does not make the next receive on this socket
 			// throw SocketException. Other systems reject this Windows-only control code.
-			long IOC_IN = 0x80000000;
-			long IOC_VENDOR = 0x18000000;
-			long SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
 			Byte[] optionInValue = new Byte[4];
 			optionInValue[0] = 0;
 			optionInValue[1] = 0;
@@ -227,7 +224,7 @@ namespace sTFTPnet
 			optionInValue[3] = 0;
 			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
-				s.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
+				s.IOControl(SIO_UDP_CONNRESET, optionInValue, null);
 			}
 
 			return udp;
@@ -306,7 +303,7 @@ namespace sTFTPnet
 						{
 							// RFC 1350: 1 file not found for RRQ, 6 file already exists for WRQ.
 							SendError(errLogStr, (UInt16)(isUpload ? 6 : 1), dobj.udp, dobj.remoteEndpoint);
-							LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50007);
+							LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.FileExistsError);
 						}
 						else
 						{
@@ -334,36 +331,36 @@ namespace sTFTPnet
 							{
 								ex.ToString();
 								errLogStr = "(File=" + fi.FullName + ")File NotAccess Error:\r\n";
-								SendError(errLogStr, 4, dobj.udp, dobj.remoteEndpoint);
-								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50017);
+								SendError(errLogStr, (UInt16)TFTPSendErrorCode.FileAccessError, dobj.udp, dobj.remoteEndpoint);
+								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.FileAccessError);
 							}
 							catch (System.IO.IOException ex)
 							{
 								ex.ToString();
 								errLogStr = "(File=" + fi.FullName + ")File I/O Error:\r\n";
-								SendError(errLogStr, 3, dobj.udp, dobj.remoteEndpoint);
-								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50016);
+								SendError(errLogStr, (UInt16)TFTPSendErrorCode.FileOpenError, dobj.udp, dobj.remoteEndpoint);
+								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.FileOpenError);
 							}
 							catch (Exception ex)
 							{
 								errLogStr = "(File=" + fi.FullName + ")File Read/Write Error:\r\n" + ex.ToString();
-								SendError(errLogStr, 0, dobj.udp, dobj.remoteEndpoint);
-								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50002);
+								SendError(errLogStr, (UInt16)TFTPSendErrorCode.ReadWriteError, dobj.udp, dobj.remoteEndpoint);
+								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.ReadWriteError);
 							}
 						}
 					}
 					else
 					{
 						errLogStr = "Not Found Directory";
-						SendError(errLogStr, 2, dobj.udp, dobj.remoteEndpoint);
-						LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50004);
+						SendError(errLogStr, (UInt16)TFTPSendErrorCode.NotFoundRootDirectory, dobj.udp, dobj.remoteEndpoint);
+						LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.NotFoundRootDirectory);
 					}
 				}
 				else
 				{
 					errLogStr = "Not Found Directory";
-					SendError(errLogStr, 1, dobj.udp, dobj.remoteEndpoint);
-					LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, 50003);
+					SendError(errLogStr, (UInt16)TFTPSendErrorCode.NotFoundDirectory, dobj.udp, dobj.remoteEndpoint);
+					LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.NotFoundDirectory);
 				}
 			}
 			else if (session != null)
@@ -448,7 +445,7 @@ namespace sTFTPnet
 			catch (SocketException ex)
 			{
 				string str = "受信エラー(ErroeCode=" + ex.ErrorCode.ToString() + ")\r\n(" + ex.Message + ")";
-				LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, 50006);
+				LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.RecievedError);
 			}
 			catch (System.ObjectDisposedException ex)
 			{
@@ -457,7 +454,7 @@ namespace sTFTPnet
 				if (!IsStop)
 				{
 					string str = "Socketは閉じられています。\n" + ex.ToString();
-					LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, 50005);
+					LogWriteExec(str, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.SocketError);
 				}
 			}
 		}
@@ -501,7 +498,7 @@ namespace sTFTPnet
 					clientList.Clear();
 					clientList = null;
 
-					LogWriteExec("Server Stoped", System.Diagnostics.EventLogEntryType.Information, 50009);
+					LogWriteExec("Server Stoped", System.Diagnostics.EventLogEntryType.Information, (int)TFTPErrorCode.Stoped);
 				}
 			}
 		}

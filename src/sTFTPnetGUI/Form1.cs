@@ -14,7 +14,7 @@ namespace sTFTPnetGUI
         /// Fallback port used by ValueChanged when the linked value is not positive. Per the note,
         /// it must stay above IPEndPoint.MinPort.
         /// </summary>
-        const int defaultPort = 69;//IPEndPoint.MinPortより大きい値で
+        const int defaultPort = sTFTPnet.tftpserver.DefaultServerPort;//IPEndPoint.MinPortより大きい値で
 
         /// <summary>
         /// Non-null only while a server started from this form is running. initAble(true) stops it
@@ -138,11 +138,11 @@ namespace sTFTPnetGUI
                     temptftpserver.onLogWrite += CallbackLogWriteToGui;
 
                     // An empty string means started. Any other text is the error message, logged
-                    // with the form's own number 50010.
+                    // as StartError.
                     string iStr = temptftpserver.Start();
                     if (0 < iStr.Length)
                     {
-                        CallbackLogWriteToGui(iStr, EventLogEntryType.Error, 50010);
+                        CallbackLogWriteToGui(iStr, EventLogEntryType.Error, (int)sTFTPnet.TFTPErrorCode.StartError);
                         initAble(true);
                     }
                     else

@@ -16,7 +16,7 @@ namespace sTFTPnetGUI
             Form1 form = new Form1();
             // Set before parsing so that a -timeout below 3 is dropped by UpDownSet instead of
             // stored.
-            form.MinTimeout = 3;
+            form.MinTimeout = sTFTPnet.tftpserver.MinTimeout;
 
             if (0 < args.Length) { 
                 for (int i = 0; i < args.Length; i++)
@@ -33,13 +33,13 @@ namespace sTFTPnetGUI
                     case "-serverport":
                       // The later -dataport runs PortCheck again, so the "=" box reflects the last
                       // port option given.
-                      form.ServerPort = sTFTPnet.Program.argsInt(args, ref i, (ushort)69);
+                      form.ServerPort = sTFTPnet.Program.argsInt(args, ref i, sTFTPnet.tftpserver.DefaultServerPort);
                       break;
                     case "-dataport":
-                      form.CommPort = sTFTPnet.Program.argsInt(args, ref i, (ushort)0);
+                      form.CommPort = sTFTPnet.Program.argsInt(args, ref i, sTFTPnet.tftpserver.DefaultCommPort);
                       break;
                     case "-timeout":
-                      form.Timeout = sTFTPnet.Program.argsInt(args, ref i, (ushort)30);
+                      form.Timeout = sTFTPnet.Program.argsInt(args, ref i, sTFTPnet.tftpserver.DefaultTimeout);
                       break;
                     }
                 }
