@@ -30,7 +30,7 @@ namespace sTFTPnet
 						DataObj.EventLogSourceName,
 						""); // EventLog Name
 					}
-					catch (Exception ex)
+					catch (Exception)
 					{
 						System.Diagnostics.EventLog.CreateEventSource(
 						DataObj.EventLogSourceName,
@@ -242,15 +242,13 @@ namespace sTFTPnet
 				sTFTPService service = new sTFTPService();
 				service.tftpserver = ts;
 				service.onLogWrite += new LogWrite(CallbackLogWriteToEventLog);
-				ServiceBase[] ServicesToRun;
-				ServicesToRun = new ServiceBase[] { service };
-				ServiceBase.Run(ServicesToRun);
+				ServiceBase.Run(new ServiceBase[] { service });
 				break;
 			case execMode.gui:
 				// The GUI executable is expected in the same folder as this executable; only the
 				// file name is replaced.
 				v = s.Split(System.IO.Path.DirectorySeparatorChar);
-				s = v[v.Length - 1] = "sTFTPnetGUI.exe";
+				v[v.Length - 1] = "sTFTPnetGUI.exe";
 				s = string.Join(System.IO.Path.DirectorySeparatorChar.ToString(), v);
 				if (System.IO.File.Exists(s))
 				{
@@ -406,7 +404,7 @@ namespace sTFTPnet
 			}
 			Console.Error.WriteLine("           Run ver." + ver);
 
-			Console.Error.WriteLine("" + mod + " [options]");
+			Console.Error.WriteLine(mod + " [options]");
 			Console.Error.WriteLine("  -Path <<publicpath>>");
 			Console.Error.WriteLine("  -ServerHost <<serverbind>>");
 			Console.Error.WriteLine("  -ServerPort <<serverport>>(Default="+tftpserver.DefaultServerPort.ToString()+"/udp)");

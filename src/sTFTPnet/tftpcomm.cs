@@ -54,7 +54,7 @@ namespace sTFTPnet
 			// With a configured address, bind to the address the request arrived on with port 0,
 			// so the OS picks a fresh port for this transfer; otherwise try a dual-stack IPv6
 			// socket and fall back to IPv4 Any.
-			if ((oya.serverIPAddressStr != null) && (oya.serverIPAddressStr != string.Empty) && (0 < oya.serverIPAddressStr.Length))
+			if ((oya.serverIPAddressStr != null) && (0 < oya.serverIPAddressStr.Length))
 			{
 				clientUdpClient = new UdpClient(new IPEndPoint(serverIPAddress, 0));
 			}

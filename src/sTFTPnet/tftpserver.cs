@@ -327,16 +327,14 @@ namespace sTFTPnet
 									}
 								}
 							}
-							catch (System.Security.SecurityException ex)
+							catch (System.Security.SecurityException)
 							{
-								ex.ToString();
 								errLogStr = "(File=" + fi.FullName + ")File NotAccess Error:\r\n";
 								SendError(errLogStr, (UInt16)TFTPSendErrorCode.FileAccessError, dobj.udp, dobj.remoteEndpoint);
 								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.FileAccessError);
 							}
-							catch (System.IO.IOException ex)
+							catch (System.IO.IOException)
 							{
-								ex.ToString();
 								errLogStr = "(File=" + fi.FullName + ")File I/O Error:\r\n";
 								SendError(errLogStr, (UInt16)TFTPSendErrorCode.FileOpenError, dobj.udp, dobj.remoteEndpoint);
 								LogWriteExec(errLogStr, System.Diagnostics.EventLogEntryType.Error, (int)TFTPErrorCode.FileOpenError);
