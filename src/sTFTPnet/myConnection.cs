@@ -70,7 +70,7 @@ namespace stftpnet
             IsEnd = true;
         }
 
-        private void DateSend(int blockCode)
+        private void DataSend(int blockCode)
         {
             byte[] sendByte;
             int l;
@@ -101,7 +101,7 @@ namespace stftpnet
             myForm1.LogWrite(this.remoteIPEndPoint, "DataSend - BlockCode=" + blockCode.ToString(), false);
         }
 
-        private void DateSendAck(int blockCode)
+        private void DataSendAck(int blockCode)
         {
             byte[] sendByte;
             sendByte = new byte[4];
@@ -220,7 +220,7 @@ namespace stftpnet
                                             fileByte[i] = (byte)myFileStream.ReadByte();
                                         }
                                         myFileStream.Close();
-                                        DateSend(1);//起動シーケンス
+                                        DataSend(1);//起動シーケンス
                                     }
                                     else
                                     {
@@ -230,7 +230,7 @@ namespace stftpnet
                                 else
                                 {
                                     myForm1.LogWrite(this.remoteIPEndPoint,"WriteMode - FileName=" + FileName, false);
-                                    DateSendAck(BlockCodeCount);
+                                    DataSendAck(BlockCodeCount);
                                     BlockCodeCount++;
                                 }
                             }
@@ -259,7 +259,7 @@ namespace stftpnet
                             {
                                 // BlockCodeCount counts acknowledged blocks on past the wrap of 65535 to 0.
                                 BlockCodeCount += (short)(blockRecieve - BlockCodeCount);
-                                DateSend(BlockCodeCount + 1);
+                                DataSend(BlockCodeCount + 1);
                             }
                             else
                             {
@@ -297,7 +297,7 @@ namespace stftpnet
                                     }
                                 }
                                 myForm1.LogWrite(this.remoteIPEndPoint, "DataRecieve BlockCode=" + blockRecieve.ToString(), false);
-                                DateSendAck(SendBlockAck);
+                                DataSendAck(SendBlockAck);
                             }
                             else
                             {
