@@ -392,11 +392,11 @@ namespace sTFTPnet
 			ver = System.Runtime.InteropServices.RuntimeEnvironment.GetSystemVersion();
 			if (IntPtr.Size == 4)
 			{
-				ver += "("+"Win32"+")";
+				ver += "(Win32)";
 			}
 			else if(IntPtr.Size == 8)
 			{
-				ver += "(" + "Win64" + ")";
+				ver += "(Win64)";
 			}
 			else
 			{
